@@ -198,6 +198,12 @@ namespace MileVo
         Version,
         Close_Tips,
         No_Device,
+        NOVAXY3,
+        NOVAXY4,
+        NOVAXY5,
+        NOVAXY6,
+        NOVAXY7,
+        MSG_CUSTION_TITLE,
     };
 
     /// <summary>

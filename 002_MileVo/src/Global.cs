@@ -16,6 +16,18 @@ using System.Runtime.Serialization;
 namespace MileVo
 {
     /// <summary>
+    /// What CheckProduct found. NoDevice and NotFound must stay the only values up to NotFound.
+    /// </summary>
+    public enum CHECK_RESULT
+    {
+        NoDevice,
+        NotFound,
+        DeviceReady,
+        MultyDevice,
+        NeedAssign
+    }
+
+    /// <summary>
     /// Static state shared by the whole app: paths, languages, supported device types, the current
     /// product with its profiles, and the plug/unplug queue. InitParameters must run before
     /// anything else here is used.
@@ -799,12 +811,12 @@ namespace MileVo
         public static ProductSelectChangedEvent ProductSelectChanged;
         public delegate void ProductSelectChangedEvent();
 
-        public static void WaitForDeviceArrival(MainWindow win, UInt32 vid, UInt32 pid, int type)
+        public static void WaitForDeviceArrival(MainWindow win, UInt32 vid, UInt32 pid, int type = 0)
         {
             queueDevChangedParam.Enqueue(new DEVICE_CHANGE_PARAM(0, vid, pid, type));
         }
 
-        public static void WaitForDeviceRemove(MainWindow win, UInt32 vid, UInt32 pid, int type)
+        public static void WaitForDeviceRemove(MainWindow win, UInt32 vid, UInt32 pid, int type = 0)
         {
             queueDevChangedParam.Enqueue(new DEVICE_CHANGE_PARAM(1, vid, pid, type));
         }

@@ -15,6 +15,7 @@ using Drawing = System.Drawing;
 using System.Threading;
 using System.Windows.Threading;
 using Microsoft.Win32;
+using static MileVo.Global;
 
 
 #pragma warning disable 618
@@ -211,7 +212,7 @@ namespace MileVo
             {
                 if (tbKbdKey.IsFocused)
                     e.Handled = true;
-                else if(IsDeviceOk && MessageBox.Show(Global.currentLang.GetString(LANG_INDEX.EXIT_PROGRAM), Global.currentLang.GetString(LANG_INDEX.MSG_CUSTION_TITLE), MessageBoxButton.YesNo) != MessageBoxResult.Yes)
+                else if(IsDeviceOk && MessageBox.Show(Global.currentLang.GetString(LANG_INDEX.Close_Tips), Global.currentLang.GetString(LANG_INDEX.MSG_CUSTION_TITLE), MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                     e.Handled = true;
             }
             else
@@ -330,12 +331,12 @@ namespace MileVo
                     {
                         if (((MenuItem)item).Name == "MenuOpen")
                         {
-                            ((MenuItem)item).Header = Global.currentLang.GetString(LANG_INDEX.MENU_OPEN);
+                            ((MenuItem)item).Header = Global.currentLang.GetString(LANG_INDEX.Open);
                         }
 
                         else if (((MenuItem)item).Name == "MenuExit")
                         {
-                            ((MenuItem)item).Header = Global.currentLang.GetString(LANG_INDEX.MENU_EXIT);
+                            ((MenuItem)item).Header = Global.currentLang.GetString(LANG_INDEX.Exit);
                         }
 
                     }
@@ -446,8 +447,8 @@ namespace MileVo
                     unsafe
                     {
                         UsbHidCtrl.DEV_BROADCAST_HDR* bc = (UsbHidCtrl.DEV_BROADCAST_HDR*)lparam.ToPointer();
-                        UsbHidCtrl.DEV_BROADCAST_HANDLE* d = (UsbHidCtrl.DEV_BROADCAST_HANDLE*)bc;
-                        if (null != d && ((int)UsbHidCtrl.DBT.DEVTYP_HANDLE == (*bc).dbch_devicetype))
+                        UsbHidCtrl.DEV_BROADCAST_DEVICEINTERFACE* d = (UsbHidCtrl.DEV_BROADCAST_DEVICEINTERFACE*)bc;
+                        if (null != d && ((int)UsbHidCtrl.DBT.DEVTYP_DEVICEINTERFACE == (*bc).dbch_devicetype))
                         {
                             string devPath = UsbHidCtrl.GetDevPath(d);
                             uint VID = UsbHidCtrl.GetUSBVid(devPath);
@@ -894,7 +895,7 @@ namespace MileVo
         {
             if (IsDeviceOk)
             {
-                if (MessageBox.Show(Global.currentLang.GetString(LANG_INDEX.EXIT_PROGRAM), Global.currentLang.GetString(LANG_INDEX.MSG_CUSTION_TITLE), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                if (MessageBox.Show(Global.currentLang.GetString(LANG_INDEX.Close_Tips), Global.currentLang.GetString(LANG_INDEX.MSG_CUSTION_TITLE), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     notifyIcon.Visible = false;
                     Close();
@@ -930,7 +931,7 @@ namespace MileVo
         {
             if (IsDeviceOk)
             {
-                if (MessageBox.Show(Global.currentLang.GetString(LANG_INDEX.EXIT_PROGRAM), Global.currentLang.GetString(LANG_INDEX.MSG_CUSTION_TITLE), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                if (MessageBox.Show(Global.currentLang.GetString(LANG_INDEX.Close_Tips), Global.currentLang.GetString(LANG_INDEX.MSG_CUSTION_TITLE), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     Close();
                 }
@@ -948,25 +949,25 @@ namespace MileVo
 
             FontFamily = new FontFamily(Global.currentLang.GetFontName());
             
-            lbNoDevice.Content = Global.currentLang.GetString(LANG_INDEX.NO_DEVICE);
-            btnProfile.Content = string.Format("{0}", Global.currentLang.GetString(LANG_INDEX.COMBO_PROFILE));
-            btnReset.Content = string.Format("{0}", Global.currentLang.GetString(LANG_INDEX.RESET));
-            btnApply.Content = string.Format("{0}", Global.currentLang.GetString(LANG_INDEX.APPLY));
+            lbNoDevice.Content = Global.currentLang.GetString(LANG_INDEX.No_Device);
+            btnProfile.Content = string.Format("{0}", Global.currentLang.GetString(LANG_INDEX.Profile_Setting));
+            btnReset.Content = string.Format("{0}", Global.currentLang.GetString(LANG_INDEX.Reset_To_Factory_Default));
+            btnApply.Content = string.Format("{0}", Global.currentLang.GetString(LANG_INDEX.Apply));
             bool isFirstTime = (lvMenu.ItemsSource == null);
             // Entry order must match FUNCTION_MENU, because menu indexes are used directly as that
             // enum. ItemsSource is reset only if it was set before; the first time it stays null
             // until a button is checked.
             lvMenu.ItemsSource = null;
             listMenu.Clear();
-            listMenu.Add(Global.currentLang.GetString(LANG_INDEX.MENU_VIRTUAL_FUNCTION));
-            listMenu.Add(Global.currentLang.GetString(LANG_INDEX.MENU_NO));
-            listMenu.Add(Global.currentLang.GetString(LANG_INDEX.MENU_KEYBOARD));
-            listMenu.Add(Global.currentLang.GetString(LANG_INDEX.MENU_MOUSE));
-            listMenu.Add(Global.currentLang.GetString(LANG_INDEX.MENU_PROGRAM));
-            listMenu.Add(Global.currentLang.GetString(LANG_INDEX.MENU_MULTIMEDIA));
-            listMenu.Add(Global.currentLang.GetString(LANG_INDEX.MENU_SYSTEM));
-            listMenu.Add(Global.currentLang.GetString(LANG_INDEX.MENU_TEXT));
-            listMenu.Add(Global.currentLang.GetString(LANG_INDEX.MENU_CONFIGURATION));
+            listMenu.Add(Global.currentLang.GetString(LANG_INDEX.Default));
+            listMenu.Add(Global.currentLang.GetString(LANG_INDEX.Disable));
+            listMenu.Add(Global.currentLang.GetString(LANG_INDEX.User_Defined_Keys));
+            listMenu.Add(Global.currentLang.GetString(LANG_INDEX.Mouse_Function));
+            listMenu.Add(Global.currentLang.GetString(LANG_INDEX.Start_Program));
+            listMenu.Add(Global.currentLang.GetString(LANG_INDEX.Multi_Media_Player));
+            listMenu.Add(Global.currentLang.GetString(LANG_INDEX.Win_System_Function));
+            listMenu.Add(Global.currentLang.GetString(LANG_INDEX.Text_Input));
+            listMenu.Add(Global.currentLang.GetString(LANG_INDEX.User_Configuration));
             if (!isFirstTime)
             {
                 lvMenu.ItemsSource = listMenu;
@@ -974,66 +975,66 @@ namespace MileVo
             this.cmbbProfile.Visibility = Visibility.Visible;
             this.tbPrfile.Visibility = Visibility.Hidden;
 
-            lbKbdFunction.Content = Global.currentLang.GetString(LANG_INDEX.MENU_KEYBOARD);
-            lbMouseFunction.Content = Global.currentLang.GetString(LANG_INDEX.MENU_MOUSE);
-            lbProgram.Content = Global.currentLang.GetString(LANG_INDEX.MENU_PROGRAM);
-            lbWebPage.Content = Global.currentLang.GetString(LANG_INDEX.WEBSITE);
-            lbMultyMedia.Content = Global.currentLang.GetString(LANG_INDEX.MENU_MULTIMEDIA);
-            lbWinSystem.Content = Global.currentLang.GetString(LANG_INDEX.MENU_SYSTEM);
-            lbTextInput.Content = Global.currentLang.GetString(LANG_INDEX.MENU_TEXT);
-            lbProfileConfig.Content = Global.currentLang.GetString(LANG_INDEX.PROFILE_CONFIGRATION);
+            lbKbdFunction.Content = Global.currentLang.GetString(LANG_INDEX.User_Defined_Keys);
+            lbMouseFunction.Content = Global.currentLang.GetString(LANG_INDEX.Mouse_Function);
+            lbProgram.Content = Global.currentLang.GetString(LANG_INDEX.Start_Program);
+            lbWebPage.Content = Global.currentLang.GetString(LANG_INDEX.Open_Webpage);
+            lbMultyMedia.Content = Global.currentLang.GetString(LANG_INDEX.Multi_Media_Player);
+            lbWinSystem.Content = Global.currentLang.GetString(LANG_INDEX.Win_System_Function);
+            lbTextInput.Content = Global.currentLang.GetString(LANG_INDEX.Text_Input);
+            lbProfileConfig.Content = Global.currentLang.GetString(LANG_INDEX.Select_User_Configuration);
 
             // Item order is part of the stored mapping. btnApply turns the selected index into
             // parameter bytes, so reordering or inserting entries changes what is saved.
             List<String> mouseBtn = new List<string>();
-            mouseBtn.Add(Global.currentLang.GetString(LANG_INDEX.MOUSE_LEFT_CLICK));
-            mouseBtn.Add(Global.currentLang.GetString(LANG_INDEX.MOUSE_RIGHT_CLICK));
-            mouseBtn.Add(Global.currentLang.GetString(LANG_INDEX.MOUSE_MIDDLE_CLICK));
-            mouseBtn.Add(Global.currentLang.GetString(LANG_INDEX.DOUBLECLICK));
-            mouseBtn.Add(Global.currentLang.GetString(LANG_INDEX.MOUSEBTN_FORWARD));
-            mouseBtn.Add(Global.currentLang.GetString(LANG_INDEX.MOUSEBTN_BACKWARD));
+            mouseBtn.Add(Global.currentLang.GetString(LANG_INDEX.Left_Click));
+            mouseBtn.Add(Global.currentLang.GetString(LANG_INDEX.Right_Click));
+            mouseBtn.Add(Global.currentLang.GetString(LANG_INDEX.Middle_Click));
+            mouseBtn.Add(Global.currentLang.GetString(LANG_INDEX.Double_Click));
+            mouseBtn.Add(Global.currentLang.GetString(LANG_INDEX.Forward));
+            mouseBtn.Add(Global.currentLang.GetString(LANG_INDEX.Backward));
             cmbbMouseBtn.ItemsSource = mouseBtn;
             cmbbMouseBtn.SelectedIndex = 0;
 
             List<String> mediaFunction = new List<string>();
-            mediaFunction.Add(Global.currentLang.GetString(LANG_INDEX.MULTIMEDIA_PLAYER));
-            mediaFunction.Add(Global.currentLang.GetString(LANG_INDEX.MULTIMEDIA_PREVIOUS));
-            mediaFunction.Add(Global.currentLang.GetString(LANG_INDEX.MULTIMEDIA_NEXT));
-            mediaFunction.Add(Global.currentLang.GetString(LANG_INDEX.MULTIMEDIA_PALY));
-            mediaFunction.Add(Global.currentLang.GetString(LANG_INDEX.MULTIMEDIA_MULTYMEDIA));
-            mediaFunction.Add(Global.currentLang.GetString(LANG_INDEX.MULTIMEDIA_MUTE));
-            mediaFunction.Add(Global.currentLang.GetString(LANG_INDEX.MULTIMEDIA_MUTE_SUBTRACT));
+            mediaFunction.Add(Global.currentLang.GetString(LANG_INDEX.Previous));
+            mediaFunction.Add(Global.currentLang.GetString(LANG_INDEX.Next));
+            mediaFunction.Add(Global.currentLang.GetString(LANG_INDEX.Play_Pause));
+            mediaFunction.Add(Global.currentLang.GetString(LANG_INDEX.Stop));
+            mediaFunction.Add(Global.currentLang.GetString(LANG_INDEX.Mute));
+            mediaFunction.Add(Global.currentLang.GetString(LANG_INDEX.Volume_Up));
+            mediaFunction.Add(Global.currentLang.GetString(LANG_INDEX.Volume_Down));
             cmbbMultyMedia.ItemsSource = mediaFunction;
             cmbbMultyMedia.SelectedIndex = 0;
 
             // Index order must match the branches that btnApply takes on
             // cmbbWinSystem.SelectedIndex.
             List<String> winSysFunction = new List<string>();
-            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.COPY));
-            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.WINSYS_CUT));
-            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.WINSYS_PASTE));
-            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.WINSYS_NEW));
-            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.WINSYS_CLOSE));
-            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.WINSYS_MAX));
-            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.WINSYS_MIN));
-            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.WINSYS_SELECT_ALL));
-            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.WINSYS_REDO));
-            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.WINSYS_UNDO));
-            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.WINSYS_REFRESH));
-            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.WINSYS_NEXT_TAB));
-            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.WINSYS_PREV_TAB));
-            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.WINSYS_CLOSE_TAB));
-            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.WINSYS_ACTION_CENTER));
-            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.WINSYS_ALTTAB_FORREWARD));
-            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.WINSYS_DESKTOP));
-            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.WINSYS_OPEN_EXPLORER));
-            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.WINSYS_LOCK));
+            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.Copy));
+            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.Cut));
+            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.Paste));
+            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.New));
+            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.Window_Close));
+            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.Window_Maximize));
+            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.Window_Minimize));
+            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.Select_All));
+            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.Recover));
+            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.Unmake));
+            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.Refresh));
+            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.Switch_To_Right_Page));
+            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.Switch_To_Left_Page));
+            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.Close_Current_Page));
+            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.Windows_Notification_Centre));
+            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.Open_Task_View));
+            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.Show_Desktop));
+            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.Resource_Manager));
+            winSysFunction.Add(Global.currentLang.GetString(LANG_INDEX.Lock_Windows));
             cmbbWinSystem.ItemsSource = winSysFunction;
             cmbbWinSystem.SelectedIndex = 0;
 
             List<String> profileConfigItem = new List<string>();
-            profileConfigItem.Add(Global.currentLang.GetString(LANG_INDEX.PROFILE_UP));
-            profileConfigItem.Add(Global.currentLang.GetString(LANG_INDEX.PROFILE_DOWN));
+            profileConfigItem.Add(Global.currentLang.GetString(LANG_INDEX.Previous_Configuration));
+            profileConfigItem.Add(Global.currentLang.GetString(LANG_INDEX.Next_Configuration));
             cmbbProfileConfig.ItemsSource = profileConfigItem;
             cmbbProfileConfig.SelectedIndex = 0;
 
@@ -1058,13 +1059,13 @@ namespace MileVo
             int selectedProfileIndex = cmbbProfile.SelectedIndex;
 
             List<ContextMenuParam> menuParams = new List<ContextMenuParam>();
-            menuParams.Add(new ContextMenuParam((int)ProfileOperation.Add, Global.currentLang.GetString(LANG_INDEX.ADD), selectedProfileIndex, true));
+            menuParams.Add(new ContextMenuParam((int)ProfileOperation.Add, Global.currentLang.GetString(LANG_INDEX.Profile_New), selectedProfileIndex, true));
             // Delete is enabled only when more than one profile exists.
-            menuParams.Add(new ContextMenuParam((int)ProfileOperation.Delete, Global.currentLang.GetString(LANG_INDEX.DELETE), selectedProfileIndex, (Global.obscProfiles.Count>1)));
-            menuParams.Add(new ContextMenuParam((int)ProfileOperation.Rename, Global.currentLang.GetString(LANG_INDEX.RENAME), selectedProfileIndex, true));
-            menuParams.Add(new ContextMenuParam((int)ProfileOperation.Copy, Global.currentLang.GetString(LANG_INDEX.COPY), selectedProfileIndex, true));
-            menuParams.Add(new ContextMenuParam((int)ProfileOperation.Import, Global.currentLang.GetString(LANG_INDEX.IMPORT), selectedProfileIndex, true));
-            menuParams.Add(new ContextMenuParam((int)ProfileOperation.Export, Global.currentLang.GetString(LANG_INDEX.EXPORT), selectedProfileIndex, true));
+            menuParams.Add(new ContextMenuParam((int)ProfileOperation.Delete, Global.currentLang.GetString(LANG_INDEX.Delete), selectedProfileIndex, (Global.obscProfiles.Count>1)));
+            menuParams.Add(new ContextMenuParam((int)ProfileOperation.Rename, Global.currentLang.GetString(LANG_INDEX.Rename), selectedProfileIndex, true));
+            menuParams.Add(new ContextMenuParam((int)ProfileOperation.Copy, Global.currentLang.GetString(LANG_INDEX.Copy), selectedProfileIndex, true));
+            menuParams.Add(new ContextMenuParam((int)ProfileOperation.Import, Global.currentLang.GetString(LANG_INDEX.Import), selectedProfileIndex, true));
+            menuParams.Add(new ContextMenuParam((int)ProfileOperation.Export, Global.currentLang.GetString(LANG_INDEX.Export), selectedProfileIndex, true));
             // The menu is placed 32 DIPs below the top of the profile button.
             int Top = 32; //dlg height
             int buttonHeight = 160;
@@ -1196,7 +1197,7 @@ namespace MileVo
                                 // settings from the source. Its name and id are set separately.
                                 businessProfile.CopyBtnsParam(Global.obscProfiles[profileId]);
 
-                                string newName = string.Format("{0} - {1}", Global.obscProfiles[profileId].Name, Global.currentLang.GetString(LANG_INDEX.COPY));
+                                string newName = string.Format("{0} - {1}", Global.obscProfiles[profileId].Name, Global.currentLang.GetString(LANG_INDEX.Copy));
                                 businessProfile.Name = newName;
                                 businessProfile.ID = newProfileId;
 
@@ -1222,7 +1223,7 @@ namespace MileVo
                                     // collide with an existing profile.
                                     ProfileParam businessProfile = XMLHelper.DecodeXML<ProfileParam>(dialog.FileName);
                                     string profileName = businessProfile.Name;
-                                    string newName = string.Format("{0} - {1}", profileName, Global.currentLang.GetString(LANG_INDEX.IMPORT));
+                                    string newName = string.Format("{0} - {1}", profileName, Global.currentLang.GetString(LANG_INDEX.Import));
                                     businessProfile.Name = newName;
                                     int newProfileId = Global.obscProfiles.Count;
                                     businessProfile.ID = newProfileId;
@@ -1590,7 +1591,7 @@ namespace MileVo
             {
                 case FUNCTION_ID.Off:
                     {
-                        labelParam.Content = Global.currentLang.GetString(LANG_INDEX.MENU_NO);
+                        labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Disable);
                     }
                     break;
                 case FUNCTION_ID.MouseButton:
@@ -1599,7 +1600,7 @@ namespace MileVo
                         // profile is mapped to left click.
                         if (btnParam.param[0] == 1)
                         {
-                            labelParam.Content = Global.currentLang.GetString(LANG_INDEX.MOUSEBTN_LEFT);
+                            labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Mouse_Left);
                             labelParam.IsEnabled = (leftBtnCount > 1);
                         }
                         else
@@ -1607,30 +1608,30 @@ namespace MileVo
                             labelParam.IsEnabled = true;
                             if (btnParam.param[0] == 2)
                             {
-                                labelParam.Content = Global.currentLang.GetString(LANG_INDEX.MOUSEBTN_RIGHT);
+                                labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Mouse_Right);
                             }
                             else if (btnParam.param[0] == 3)
                             {
-                                labelParam.Content = Global.currentLang.GetString(LANG_INDEX.MOUSEBTN_MIDiDLE); 
+                                labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Mouse_Middle); 
                             }
                             else if (btnParam.param[0] == 4)
                             {
-                                labelParam.Content = Global.currentLang.GetString(LANG_INDEX.MOUSEBTN_FORWARD);
+                                labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Forward);
                             }
                             else if (btnParam.param[0] == 5)
                             {
-                                labelParam.Content = Global.currentLang.GetString(LANG_INDEX.MOUSEBTN_BACKWARD);
+                                labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Backward);
                             }
                             else
                             {
-                                labelParam.Content = Global.currentLang.GetString(LANG_INDEX.MENU_NO);
+                                labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Disable);
                             }
                         }
                     }
                     break;
                 case FUNCTION_ID.DoubleClick:
                     {
-                        labelParam.Content = Global.currentLang.GetString(LANG_INDEX.DOUBLECLICK);
+                        labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Double_Click);
                     }
                     break;
                 case FUNCTION_ID.CombineKey:
@@ -1644,88 +1645,88 @@ namespace MileVo
                             {
                                 if (btnParam.param[1] == 6)
                                 {
-                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.COPY);
+                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Copy);
                                 }
                                 else if (btnParam.param[1] == 27)
                                 {
-                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.WINSYS_CUT);
+                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Cut);
                                 }
                                 else if (btnParam.param[1] == 25)
                                 {
-                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.WINSYS_PASTE);
+                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Paste);
                                 }
                                 else if (btnParam.param[1] == 17)
                                 {
-                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.WINSYS_NEW);
+                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.New);
                                 }
                                 else if (btnParam.param[1] == 4)
                                 {
-                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.WINSYS_SELECT_ALL);
+                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Select_All);
                                 }
                                 else if (btnParam.param[1] == 28)
                                 {
-                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.WINSYS_REDO);
+                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Recover);
                                 }
                                 else if (btnParam.param[1] == 29)
                                 {
-                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.WINSYS_UNDO);
+                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Unmake);
                                 }
                                 else if (btnParam.param[1] == 62)
                                 {
-                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.WINSYS_REFRESH);
+                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Refresh);
                                 }
                                 else if (btnParam.param[1] == 43)
                                 {
-                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.WINSYS_NEXT_TAB);
+                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Switch_To_Right_Page);
                                 }
                                 else if (btnParam.param[1] == 26)
                                 {
-                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.WINSYS_CLOSE_TAB);
+                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Close_Current_Page);
                                 }
                             }
                             else if (3 == btnParam.param[0])
                             {
                                 if (btnParam.param[1] == 43)
                                 {
-                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.WINSYS_PREV_TAB);
+                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Switch_To_Left_Page);
                                 }
                             }
                             else if (4 == btnParam.param[0])
                             {
                                 if (btnParam.param[1] == 61)
                                 {
-                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.WINSYS_CLOSE);
+                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Window_Close);
                                 }
                                 else if (btnParam.param[1] == 43)
                                 {
-                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.WINSYS_ALTTAB_FORREWARD);
+                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Open_Task_View);
                                 }
                             }
                             else if (8 == btnParam.param[0])
                             {
                                 if (btnParam.param[1] == 4)
                                 {
-                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.WINSYS_ACTION_CENTER);
+                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Windows_Notification_Centre);
                                 }
                                 else if (btnParam.param[1] == 7)
                                 {
-                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.WINSYS_DESKTOP);
+                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Show_Desktop);
                                 }
                                 else if (btnParam.param[1] == 8)
                                 {
-                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.WINSYS_OPEN_EXPLORER);
+                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Resource_Manager);
                                 }
                                 else if (btnParam.param[1] == 15)
                                 {
-                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.WINSYS_LOCK);
+                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Lock_Windows);
                                 }
                                 else if (btnParam.param[1] == 82)
                                 {
-                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.WINSYS_MAX);
+                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Window_Maximize);
                                 }
                                 else if (btnParam.param[1] == 16)
                                 {
-                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.WINSYS_MIN);
+                                    labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Window_Minimize);
                                 }
                             }
                             else if (0 == btnParam.param[0])
@@ -1763,31 +1764,31 @@ namespace MileVo
                     {
                         if (btnParam.param[1] == 0xB6)
                         {
-                            labelParam.Content = Global.currentLang.GetString(LANG_INDEX.MULTIMEDIA_PLAYER);
+                            labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Previous);
                         }
                         else if (btnParam.param[1] == 0xB5)
                         {
-                            labelParam.Content = Global.currentLang.GetString(LANG_INDEX.MULTIMEDIA_PREVIOUS);
+                            labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Next);
                         }
                         else if (btnParam.param[1] == 0xCD)
                         {
-                            labelParam.Content = Global.currentLang.GetString(LANG_INDEX.MULTIMEDIA_NEXT);
+                            labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Play_Pause);
                         }
                         else if (btnParam.param[1] == 0xB7)
                         {
-                            labelParam.Content = Global.currentLang.GetString(LANG_INDEX.MULTIMEDIA_PALY);
+                            labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Stop);
                         }
                         else if (btnParam.param[1] == 0xE2)
                         {
-                            labelParam.Content = Global.currentLang.GetString(LANG_INDEX.MULTIMEDIA_MULTYMEDIA);
+                            labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Mute);
                         }
                         else if (btnParam.param[1] == 0xE9)
                         {
-                            labelParam.Content = Global.currentLang.GetString(LANG_INDEX.MULTIMEDIA_MUTE);
+                            labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Volume_Up);
                         }
                         else if (btnParam.param[1] == 0xEA)
                         {
-                            labelParam.Content = Global.currentLang.GetString(LANG_INDEX.MULTIMEDIA_MUTE_SUBTRACT);
+                            labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Volume_Down);
                         }
                     }
                     break;
@@ -1804,12 +1805,12 @@ namespace MileVo
                     break;
                 case FUNCTION_ID.ProfileUp:
                     {
-                        labelParam.Content = Global.currentLang.GetString(LANG_INDEX.PROFILE_UP); 
+                        labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Previous_Configuration); 
                     }
                     break;
                 case FUNCTION_ID.ProfileDown:
                     {
-                        labelParam.Content = Global.currentLang.GetString(LANG_INDEX.PROFILE_DOWN); 
+                        labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Next_Configuration); 
                     }
                     break;
             }

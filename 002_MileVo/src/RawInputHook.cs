@@ -53,11 +53,11 @@ namespace MileVo
         [DllImport("DataSource.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         public static extern void SetDeviceStatus(bool IsOK);
         [DllImport("DataSource.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-        public static extern bool ParseRawInputData(IntPtr lParam, int device);
+        public static extern bool ParseRawInputData(IntPtr lParam, out RIDevice device);
         [DllImport("DataSource.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         public static extern void BlockHotKeys(IntPtr hwnd, bool block);
         [DllImport("DataSource.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-        public static extern void SetMouseVirturalFunction(int virtualFunc, CallbackDelegate pCallback);
+        public static extern void SetMouseVirturalFunction(out VirtualFunctionParam virtualFunc, CallbackDelegate pCallback);
         [DllImport("DataSource.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         public static extern void SetMouseNormalFunction(int keyId, bool isMake);
         [DllImport("DataSource.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]

@@ -191,9 +191,9 @@ namespace MileVo
         private void LanguageChanged()
         {
             FontFamily = new FontFamily(Global.currentLang.GetFontName());
-            lbLanguage.Content = string.Format("{0} :", Global.currentLang.GetString(LANG_INDEX.DIALOG_SETTINGWINDOW_LANGUAGE));
-            lbTips.Content = string.Format("{0}", Global.currentLang.GetString(LANG_INDEX.DIALOG_SETTINGWINDOW_SWITCH_PRODUCTS_TIPS));
-            lbVersion.Content = string.Format("{0}: {1}", Global.currentLang.GetString(LANG_INDEX.DIALOG_SETTINGWINDOW_VERSION), Global.swVersion);
+            lbLanguage.Content = string.Format("{0} :", Global.currentLang.GetString(LANG_INDEX.Language));
+            lbTips.Content = string.Format("{0}", Global.currentLang.GetString(LANG_INDEX.Model_Selection));
+            lbVersion.Content = string.Format("{0}: {1}", Global.currentLang.GetString(LANG_INDEX.Version), Global.swVersion);
 
         }
     }
