@@ -451,18 +451,8 @@ namespace MileVo
                         if (null != d && ((int)UsbHidCtrl.DBT.DEVTYP_DEVICEINTERFACE == (*bc).dbch_devicetype))
                         {
                             string devPath = UsbHidCtrl.GetDevPath(d);
-                            uint VID = UsbHidCtrl.GetUSBVid(devPath);
-                            // A VID or PID of 0 means the USB pattern was not found in the path,
-                            // so the Bluetooth form is tried instead.
-                            if (VID == 0)
-                            {
-                                VID = UsbHidCtrl.GetBTVid(devPath);
-                            }
-                            uint PID = UsbHidCtrl.GetUSBPid(devPath);
-                            if (PID == 0)
-                            {
-                                PID = UsbHidCtrl.GetBTPid(devPath);
-                            }
+                            uint VID, PID;
+                            UsbHidCtrl.GetVidPid(devPath, out VID, out PID);
                             // VID goes in the high 16 bits and PID in the low 16. For example, VID
                             // 0x1234 with PID 0x5678 gives 0x12345678, which is then looked up in
                             // allSupportVidPid.

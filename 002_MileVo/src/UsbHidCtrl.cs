@@ -91,6 +91,24 @@ namespace MileVo
         }
 
         /// <summary>
+        /// A VID or PID of 0 means the USB pattern was not found in the path, so the Bluetooth
+        /// form is tried instead.
+        /// </summary>
+        public static void GetVidPid(string devPath, out uint vid, out uint pid)
+        {
+            vid = GetUSBVid(devPath);
+            if (vid == 0)
+            {
+                vid = GetBTVid(devPath);
+            }
+            pid = GetUSBPid(devPath);
+            if (pid == 0)
+            {
+                pid = GetBTPid(devPath);
+            }
+        }
+
+        /// <summary>
         /// Classic Bluetooth paths carry "VID&amp;0002xxxx" and Bluetooth LE paths "VID&amp;02xxxx".
         /// </summary>
         public static uint GetBTVid(string devPath)
