@@ -45,13 +45,11 @@ namespace MileVo
                 e.Handled = true;          // This exception has been handled. The application will continue to execute.
                 Global.SaveLogFile(e.Exception, Global.ExceptionType.DispatcherUnhandledException);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                // If logging fails, the exception is rethrown on the dispatcher so the failure
-                // still surfaces.
-                this.Dispatcher.BeginInvoke( (Action)(() => { 
-                    throw ex; 
-                })); 
+                // If logging fails, the exception is left unhandled so the failure still
+                // surfaces; posting it back to the dispatcher would only bring it here again.
+                e.Handled = false;
             }
         }
 
@@ -82,9 +80,9 @@ namespace MileVo
                 e.SetObserved();
                 Global.SaveLogFile(e.Exception, Global.ExceptionType.UnobservedTaskException);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                throw ex;
+                // Rethrowing here, on the finalizer thread, would end the process.
             }
         }
 

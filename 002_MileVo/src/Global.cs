@@ -110,6 +110,7 @@ namespace MileVo
         /// worker_ProgressChanged drains it.
         /// </summary>
         public static Queue<DEVICE_CHANGE_PARAM> queueDevChangedParam = new Queue<DEVICE_CHANGE_PARAM>();
+        private static readonly object queueDevChangedLock = new object();
         private static BackgroundWorker bkgwDeviceChange = new BackgroundWorker();
 
         /// <summary>
@@ -301,6 +302,7 @@ namespace MileVo
             int len = 256;
             RawInputHook.GetAppDirectory(ref dst, ref len);
             appDirectory = Marshal.PtrToStringUni(dst);
+            Marshal.FreeHGlobal(dst);
             configFilePath = string.Format("{0}\\config.ini", appDirectory);
 
             dataDirectory = string.Format("{0}\\Data", appDirectory);
@@ -764,24 +766,27 @@ namespace MileVo
                         // events were queued, DeviceChanged is raised once, on the UI thread.
                         while (queueDevChangedParam.Count > 0)
                         {
-                            List<DEVICE_CHANGE_PARAM> list = new List<DEVICE_CHANGE_PARAM>();
-                            foreach (DEVICE_CHANGE_PARAM param in queueDevChangedParam)
+                            lock (queueDevChangedLock)
                             {
-                                bool compared = false;
-                                foreach (DEVICE_CHANGE_PARAM param2 in list)
+                                List<DEVICE_CHANGE_PARAM> list = new List<DEVICE_CHANGE_PARAM>();
+                                foreach (DEVICE_CHANGE_PARAM param in queueDevChangedParam)
                                 {
-                                    if (param.compare(param2))
+                                    bool compared = false;
+                                    foreach (DEVICE_CHANGE_PARAM param2 in list)
                                     {
-                                        compared = true;
-                                        break;
-                                    }    
+                                        if (param.compare(param2))
+                                        {
+                                            compared = true;
+                                            break;
+                                        }    
+                                    }
+                                    if (!compared)
+                                        list.Add(param);
                                 }
-                                if (!compared)
-                                    list.Add(param);
+                                queueDevChangedParam = new Queue<DEVICE_CHANGE_PARAM>(list);
+                                if (queueDevChangedParam.Count > 0)
+                                    queueDevChangedParam.Dequeue();
                             }
-                            queueDevChangedParam = new Queue<DEVICE_CHANGE_PARAM>(list);
-                            if (queueDevChangedParam.Count > 0)
-                                queueDevChangedParam.Dequeue();
                         }
                         mainWnd.Dispatcher.Invoke(
                                     new Action(() =>
@@ -790,13 +795,14 @@ namespace MileVo
                                             DeviceChanged.Invoke();
                                     }
                                     ));
+                        // Cleared only when this thread is done, so one drain thread runs at a time.
+                        deviceChanging = false;
                     }
                     ));
             // Background thread, so it does not keep the process alive on exit.
             thread.IsBackground = true;
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            deviceChanging = false;
         }
 
         private static void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -813,12 +819,14 @@ namespace MileVo
 
         public static void WaitForDeviceArrival(MainWindow win, UInt32 vid, UInt32 pid, int type = 0)
         {
-            queueDevChangedParam.Enqueue(new DEVICE_CHANGE_PARAM(0, vid, pid, type));
+            lock (queueDevChangedLock)
+                queueDevChangedParam.Enqueue(new DEVICE_CHANGE_PARAM(0, vid, pid, type));
         }
 
         public static void WaitForDeviceRemove(MainWindow win, UInt32 vid, UInt32 pid, int type = 0)
         {
-            queueDevChangedParam.Enqueue(new DEVICE_CHANGE_PARAM(1, vid, pid, type));
+            lock (queueDevChangedLock)
+                queueDevChangedParam.Enqueue(new DEVICE_CHANGE_PARAM(1, vid, pid, type));
         }
 
         #endregion
@@ -836,37 +844,42 @@ namespace MileVo
             // One file per second of timestamp. A second log within the same second overwrites the
             // first, because of FileMode.Create.
             var log = string.Format(@"{0}\{1}.txt", logDirectory, now.ToString("yyyyMMdd_HHmmss"));     
-            var fs = new FileStream(log, FileMode.Create);
-            // UTF-8 without a byte-order mark, with lines ending in CR LF.
-            var utf8Enc = new UTF8Encoding();
-            #region Write content to log file.
-
-            var write = new Action<string, bool>((src,indent) => {
-                if(indent)
-                {
-                    // Without Multiline, "^" matches only the start of the string, so only the
-                    // first line of a multi-line text is indented.
-                    src = Regex.Replace(src, @"^", "    ");
-                }
-                var info = utf8Enc.GetBytes(src);
-                fs.Write(info, 0, info.Length);
-                info = utf8Enc.GetBytes("\r\n");
-                fs.Write(info, 0, info.Length);
-            });
-            write("错误信息:", false);
-            write(e.Message, true);
-            write("调用堆栈:", false);
-            write(e.StackTrace, true);
-            if (e.InnerException != null)
+            using (var fs = new FileStream(log, FileMode.Create))
             {
-                write("内部错误信息:", false);
-                write(e.InnerException.Message, true);
-                write("内部错误调用堆栈:", false);
-                write(e.InnerException.StackTrace, true);
-            }
+                // UTF-8 without a byte-order mark, with lines ending in CR LF.
+                var utf8Enc = new UTF8Encoding();
+                #region Write content to log file.
 
-            fs.Close();
-            #endregion
+                var write = new Action<string, bool>((src,indent) => {
+                    // A stack trace is null for an exception that was never thrown, such as the
+                    // AggregateException of an unobserved task; it is written as a blank line.
+                    src = src ?? string.Empty;
+                    if(indent)
+                    {
+                        // Without Multiline, "^" matches only the start of the string, so only the
+                        // first line of a multi-line text is indented.
+                        src = Regex.Replace(src, @"^", "    ");
+                    }
+                    var info = utf8Enc.GetBytes(src);
+                    fs.Write(info, 0, info.Length);
+                    info = utf8Enc.GetBytes("\r\n");
+                    fs.Write(info, 0, info.Length);
+                });
+                write("错误信息:", false);
+                write(e.Message, true);
+                write("调用堆栈:", false);
+                write(e.StackTrace, true);
+                if (e.InnerException != null)
+                {
+                    write("内部错误信息:", false);
+                    write(e.InnerException.Message, true);
+                    write("内部错误调用堆栈:", false);
+                    write(e.InnerException.StackTrace, true);
+                }
+
+                fs.Close();
+                #endregion
+            }
         }
 
         #endregion

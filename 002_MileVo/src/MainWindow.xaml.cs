@@ -1063,7 +1063,9 @@ namespace MileVo
             point = btnSelectProfile.PointToScreen(point);
             // PointToScreen returns device pixels and the dialog is placed in 96-dpi units. At 144
             // dpi (150%), for example, a screen x of 300 becomes 200.
-            float scale = Drawing.Graphics.FromHwnd(IntPtr.Zero).DpiX;
+            float scale;
+            using (Drawing.Graphics graphics = Drawing.Graphics.FromHwnd(IntPtr.Zero))
+                scale = graphics.DpiX;
             point.X = point.X * 96 / scale;
             point.Y = point.Y * 96 / scale;
             ContextMenuDlg dlg = new ContextMenuDlg(point, menuParams, sender, buttonHeight) { ShowInTaskbar = false, Owner = this, contextParam = btnSelectProfile };
