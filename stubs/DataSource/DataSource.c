@@ -1,5 +1,5 @@
 /* Stand-in for the vendor's native input library DataSource.dll, which cannot be had.
- * Only the functions that 002_MileVo/src/RawInputHook.cs imports and the app calls are here.
+ * Only the functions that MileVo/src/RawInputHook.cs imports and the app calls are here.
  * Real:  GetAppDirectory, RegisterRawInputHook, ParseRawInputData.
  * Plain: SetDeviceStatus, BlockHotKeys (keep their flag only), SetMouseVirturalFunction
  *        (hands ProfileUp/ProfileDown presses to the callback, injects nothing),
