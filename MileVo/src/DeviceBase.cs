@@ -30,7 +30,7 @@ namespace MileVo
         /// <summary>
         /// How many buttons InitMouseButton lays out.
         /// </summary>
-        public int butttonCount = 5;
+        public int buttonCount = 5;
 
         private string dataPath;
 

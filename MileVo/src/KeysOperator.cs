@@ -87,7 +87,7 @@ namespace MileVo
         /// <summary>
         /// Enter with E0 set is the keypad Enter. A key without a usage gives 0.
         /// </summary>
-        public static void ASCallToUsageId(Keys key, ref int usageId, bool isE0)
+        public static void VirtualKeyToUsageId(Keys key, ref int usageId, bool isE0)
         {
             byte id;
             if (key == Keys.Return && isE0)

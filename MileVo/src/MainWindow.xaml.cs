@@ -359,10 +359,10 @@ namespace MileVo
             {
                 if (vfp.functionId == (int)FUNCTION_ID.ProfileUp)
                 {
-                    int currPorid = Global.SelectedProfileId;
+                    int currentProfileId = Global.SelectedProfileId;
                     // ProfileUp moves to the lower index and stops at 0. ProfileDown moves to the
                     // higher index and stops at Count - 1. Neither wraps around.
-                    if (currPorid > 0)
+                    if (currentProfileId > 0)
                     {
                         --Global.SelectedProfileId;
                     }
@@ -370,8 +370,8 @@ namespace MileVo
                 else if (vfp.functionId == (int)FUNCTION_ID.ProfileDown)
                 {
                     int count = Global.obscProfiles.Count;
-                    int currPorid = Global.SelectedProfileId;
-                    if (currPorid<count-1)
+                    int currentProfileId = Global.SelectedProfileId;
+                    if (currentProfileId<count-1)
                     {
                         ++Global.SelectedProfileId;
                     }
@@ -501,8 +501,8 @@ namespace MileVo
                 // VirtualKeyCorrection returns WM_INPUT (0xFF) as a marker for a key event to
                 // drop, such as the NumLock that trails Pause or a shift with E0 set. A result of
                 // 0 comes from Clear with NumLock off. Both are left out of the combination.
-                int ascallCode = VirtualKeyCorrection(data.VirutalKey, isE0BitSet, data.ScanCode, ref isHotKey, (ushort)data.Flags);
-                if (ascallCode == WM_INPUT || ascallCode == 0)
+                int correctedVkCode = VirtualKeyCorrection(data.VirtualKey, isE0BitSet, data.ScanCode, ref isHotKey, (ushort)data.Flags);
+                if (correctedVkCode == WM_INPUT || correctedVkCode == 0)
                 {
                     return;
                 }
@@ -518,7 +518,7 @@ namespace MileVo
                         return;
                     }
                     int usageId = 0;
-                    KeysOperator.ASCallToUsageId((Forms.Keys)ascallCode, ref usageId, isE0BitSet);
+                    KeysOperator.VirtualKeyToUsageId((Forms.Keys)correctedVkCode, ref usageId, isE0BitSet);
                     // Auto-repeat sends the make code again while a key is held, and the duplicate
                     // check keeps a held key from being added twice.
                     if (recordKeys.Contains(usageId))
@@ -595,7 +595,7 @@ namespace MileVo
                     if ((data.Flags & RIKeyboardFlags.Up) != 0)
                     {
                         int usageId = 0;
-                        KeysOperator.ASCallToUsageId((Forms.Keys)ascallCode, ref usageId, isE0BitSet);
+                        KeysOperator.VirtualKeyToUsageId((Forms.Keys)correctedVkCode, ref usageId, isE0BitSet);
                         recordKeys.Remove(usageId);
                     }
                 }
@@ -608,26 +608,26 @@ namespace MileVo
         private static int VirtualKeyCorrection(int virtualKey, bool isE0BitSet, int makeCode)
         {
 
-            int ascallCode = virtualKey;
+            int correctedVkCode = virtualKey;
             switch ((Forms.Keys)virtualKey)
             {
                 // Right-hand CTRL and ALT have their e0 bit set 
                 case Forms.Keys.ControlKey:
-                    ascallCode = (isE0BitSet ? (int)Forms.Keys.RControlKey : (int)Forms.Keys.LControlKey);
+                    correctedVkCode = (isE0BitSet ? (int)Forms.Keys.RControlKey : (int)Forms.Keys.LControlKey);
                     break;
                 case Forms.Keys.Menu:
 
-                    ascallCode = (isE0BitSet ? (int)Forms.Keys.RMenu : (int)Forms.Keys.LMenu);
+                    correctedVkCode = (isE0BitSet ? (int)Forms.Keys.RMenu : (int)Forms.Keys.LMenu);
                     break;
                 // right hand SHIFT has a special make code
                 case Forms.Keys.ShiftKey:
-                    ascallCode = (makeCode == 0x36 ? (int)Forms.Keys.RShiftKey : (int)Forms.Keys.LShiftKey);
+                    correctedVkCode = (makeCode == 0x36 ? (int)Forms.Keys.RShiftKey : (int)Forms.Keys.LShiftKey);
                     break;
                 default:
-                    ascallCode = virtualKey;
+                    correctedVkCode = virtualKey;
                     break;
             }
-            return ascallCode;
+            return correctedVkCode;
         }
         /// <summary>
         /// 函数获取修正后的虚拟键值。
@@ -963,7 +963,7 @@ namespace MileVo
                 lvMenu.ItemsSource = listMenu;
             }
             this.cmbbProfile.Visibility = Visibility.Visible;
-            this.tbPrfile.Visibility = Visibility.Hidden;
+            this.tbProfile.Visibility = Visibility.Hidden;
 
             lbKbdFunction.Content = Global.currentLang.GetString(LANG_INDEX.User_Defined_Keys);
             lbMouseFunction.Content = Global.currentLang.GetString(LANG_INDEX.Mouse_Function);
@@ -1170,13 +1170,13 @@ namespace MileVo
                         case ProfileOperation.Rename:
                             {
                                 // Rename only opens the edit box. The name is saved in
-                                // tbPrfile_PreviewTextInput when Enter is pressed.
+                                // tbProfile_PreviewTextInput when Enter is pressed.
                                 cmbbProfile.Visibility = Visibility.Hidden;
-                                tbPrfile.Visibility = Visibility.Visible;
+                                tbProfile.Visibility = Visibility.Visible;
                                 string profileName = Global.obscProfiles[profileId].Name;
-                                tbPrfile.Text = profileName;
-                                tbPrfile.Focus();
-                                tbPrfile.SelectAll();
+                                tbProfile.Text = profileName;
+                                tbProfile.Focus();
+                                tbProfile.SelectAll();
                             }
                             break;
                         case ProfileOperation.Copy:
@@ -1244,10 +1244,10 @@ namespace MileVo
                     }
 
                 }
-            }).Completed += this.Task_UpdateVersion_Completed;
+            }).Completed += this.Task_OperateProfile_Completed;
         }
 
-        public void Task_UpdateVersion_Completed(object sender, EventArgs e)
+        public void Task_OperateProfile_Completed(object sender, EventArgs e)
         {
             
         }
@@ -1566,12 +1566,12 @@ namespace MileVo
             }
             // The comparison covers both the param bytes and Context. Changing only a program path
             // or text therefore still counts as a change.
-            if (!newParam.Compare(btnParam) || (!newParam.CompareContex(btnParam.Context)))
+            if (!newParam.Compare(btnParam) || (!newParam.CompareContext(btnParam.Context)))
             {
                 btnParam.Copy(newParam);
                 int leftBtnCount = GetLeftButton();
                 SetButtonLabelName(newParam, Global.currentProduct.buttonLabelParams[currentButtonId], leftBtnCount);
-                SetLeftButtton(leftBtnCount);
+                SetLeftButton(leftBtnCount);
                 Global.currentProduct.BackupHarddiskProfile(Global.SelectedProfileId, Global.obscProfiles[Global.SelectedProfileId]);
             }
         }
@@ -1724,9 +1724,7 @@ namespace MileVo
                             else if (0 == btnParam.param[0])
                             {
                                 // A zero modifier shows just the key named in param[1].
-                                int i=(int)btnParam.param[1];
-                                string tttt = string.Format("{0}", KeysOperator.GetKeyString((byte)i));
-                                labelParam.Content = tttt;
+                                labelParam.Content = string.Format("{0}", KeysOperator.GetKeyString(btnParam.param[1]));
                             }
                         }
                         else
@@ -1815,7 +1813,7 @@ namespace MileVo
             foreach (ProfileButtonParam btnParam in paramList)
             {
                 // Counts buttons whose function id is 1 and whose param[0] is 1, the left-click
-                // pair. SetLeftButtton uses the same test.
+                // pair. SetLeftButton uses the same test.
                 if (btnParam.FunctionId == 1 && btnParam.param[0] == 1)
                 {
                     ++count;
@@ -1824,7 +1822,7 @@ namespace MileVo
             return count;
         }
 
-        public void SetLeftButtton(int leftBtnCount)
+        public void SetLeftButton(int leftBtnCount)
         {
             List<ProfileButtonParam> paramList = Global.obscProfiles[Global.SelectedProfileId].buttonsParam;
             int index = 0;
@@ -1898,10 +1896,10 @@ namespace MileVo
                 return;
             }
             cvMouseButton.Children.Clear();
-            // The profile must hold at least butttonCount button entries, and the product at least
+            // The profile must hold at least buttonCount button entries, and the product at least
             // as many labels.
             List<ProfileButtonParam> paramList = Global.obscProfiles[Global.SelectedProfileId].buttonsParam;
-            int buttonCount = device.butttonCount;
+            int buttonCount = device.buttonCount;
             int leftBtnCount = GetLeftButton();
 
             for (int index = 0; index < buttonCount; ++index)
@@ -1992,7 +1990,7 @@ namespace MileVo
 
         }
 
-        private void tbPrfile_PreviewTextInput(object sender, TextCompositionEventArgs e)
+        private void tbProfile_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             TextBox tbName = sender as TextBox;
             if (tbName == null)
@@ -2002,7 +2000,7 @@ namespace MileVo
             string newInputString = e.Text;
             string profileName = tbName.Text;
             // Enter commits the new name, and an empty name is not saved. Leaving the box in any
-            // other way discards the edit, see tbPrfile_LostFocus.
+            // other way discards the edit, see tbProfile_LostFocus.
             if (newInputString == "\r"&&profileName.CompareTo("")!=0)
             {
                 int selectedProfileId = Global.SelectedProfileId;
@@ -2020,7 +2018,7 @@ namespace MileVo
                 tbName.Visibility = Visibility.Hidden;
             }
         }
-        private void tbPrfile_LostFocus(object sender, RoutedEventArgs e)
+        private void tbProfile_LostFocus(object sender, RoutedEventArgs e)
         {
             TextBox tbName = sender as TextBox;
             if (tbName == null)
@@ -2034,15 +2032,15 @@ namespace MileVo
         private void cmbbProfile_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             lvMenu.ItemsSource = null;
-            ComboBox profieCmbb = sender as ComboBox;
+            ComboBox profileCmbb = sender as ComboBox;
             // During list resets SelectedIndex is -1, and such changes are ignored.
-            if (profieCmbb == null || profieCmbb.SelectedIndex < 0)
+            if (profileCmbb == null || profileCmbb.SelectedIndex < 0)
             {
                 return;
             }
             if (Global.currentProduct == null)
                 return;
-            Global.currentProduct.ProfileSelectedChanged(profieCmbb.SelectedIndex);
+            Global.currentProduct.ProfileSelectedChanged(profileCmbb.SelectedIndex);
             InitMouseButton(Global.currentProduct);
         }
 

@@ -130,7 +130,7 @@ namespace MileVo
             return flagReturn;
         }
 
-        public bool CompareContex(string _context)
+        public bool CompareContext(string _context)
         {
             // Context must not be null here.
             return (this.Context.CompareTo(_context) == 0);

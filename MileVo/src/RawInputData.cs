@@ -47,7 +47,7 @@ namespace MileVo
         public ushort ScanCode;
         public RIKeyboardFlags Flags;
         public ushort Reserved;
-        public ushort VirutalKey;
+        public ushort VirtualKey;
         public uint Message;
         public uint ExtraInformation;
     }

@@ -159,7 +159,7 @@ namespace MileVo
             LanguageChanged();
             // This is attached after the initial SelectedIndex was set, so opening the dialog does
             // not write the language back to the ini.
-            cmbbLanguage.SelectionChanged += CmmbLanguage_SelectionChanged;
+            cmbbLanguage.SelectionChanged += CmbbLanguage_SelectionChanged;
 
             Global.LanguageChanged += LanguageChanged;
 
@@ -167,13 +167,13 @@ namespace MileVo
         }
         private void SettingWindow_Unloaded(object sender, RoutedEventArgs e)
         {
-            cmbbLanguage.SelectionChanged -= CmmbLanguage_SelectionChanged;
+            cmbbLanguage.SelectionChanged -= CmbbLanguage_SelectionChanged;
             // Global.LanguageChanged is static, so without this a closed window would stay
             // referenced and keep being updated.
             Global.LanguageChanged -= LanguageChanged;
         }
 
-        private void CmmbLanguage_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void CmbbLanguage_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             int sel = (sender as ComboBox).SelectedIndex;
             // SelectedIndex is -1 when nothing is selected.

@@ -19,7 +19,7 @@ namespace MileVo.Tests
         public void KeyMapsToUsageAndBackToName(Keys key, bool isE0, int usage, string name)
         {
             int usageId = 0;
-            KeysOperator.ASCallToUsageId(key, ref usageId, isE0);
+            KeysOperator.VirtualKeyToUsageId(key, ref usageId, isE0);
             Assert.Equal(usage, usageId);
             Assert.Equal(name, KeysOperator.GetKeyString((byte)usageId));
         }
@@ -28,7 +28,7 @@ namespace MileVo.Tests
         public void UnknownKeyGivesNoUsageAndNoName()
         {
             int usageId = 0;
-            KeysOperator.ASCallToUsageId(Keys.LButton, ref usageId, false);
+            KeysOperator.VirtualKeyToUsageId(Keys.LButton, ref usageId, false);
             Assert.Equal(0, usageId);
             Assert.Equal("", KeysOperator.GetKeyString(0));
         }

@@ -47,7 +47,7 @@ namespace MileVo.Tests
             var a = new ProfileButtonParam(1, (byte)Global.FUNCTION_ID.text, new byte[5]) { Context = "hello" };
             var b = new ProfileButtonParam(1, (byte)Global.FUNCTION_ID.text, new byte[5]) { Context = "world" };
             Assert.True(a.Compare(b));
-            Assert.False(a.CompareContex(b.Context));
+            Assert.False(a.CompareContext(b.Context));
             b.param[4] = 1;
             Assert.False(a.Compare(b));
         }
