@@ -382,7 +382,7 @@ namespace MileVo
                         // device but still returns MultyDevice.
                         if (sAssignProduct.CompareTo("LUNA Series") == 0)
                         {
-                            if (device.VID == (uint)0x062A && device.PID == (int)0x4102)
+                            if (device.VID == LunaWl.vid && device.PID == LunaWl.pid)
                             {
                                 device = new LunaWl(currentLang);//wl 
                             }
@@ -393,7 +393,7 @@ namespace MileVo
                         }
                         else if (sAssignProduct.CompareTo("GRAVI Series") == 0)
                         {
-                            if (device.VID == (uint)0x062A && device.PID == (int)0x4102)
+                            if (device.VID == GraviWl.vid && device.PID == GraviWl.pid)
                             {
                                 device = new GraviWl(currentLang);//wl 
                             }
@@ -405,7 +405,7 @@ namespace MileVo
                         else if (sAssignProduct.CompareTo("NOVA Series") == 0)
                         {
                             // NOVA checks a different PID from LUNA and GRAVI.
-                            if(device.VID == (uint)0x062A && device.PID == (int)0x4101)
+                            if(device.VID == NovaWl.vid && device.PID == NovaWl.pid)
                             {
                                 device = new NovaWl(currentLang);//wl 
                             }

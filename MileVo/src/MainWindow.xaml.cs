@@ -651,7 +651,7 @@ namespace MileVo
                     // 解决pasue键虚拟无法的问题
                     if (flags == 4 || flags == 5)
                     {
-                        correctedVkCode = 0x13;
+                        correctedVkCode = (int)Forms.Keys.Pause;
                         isPauseKey = true;
                         isHotKey = true;
                     }
@@ -685,7 +685,7 @@ namespace MileVo
                 case Forms.Keys.ShiftKey:
                 case Forms.Keys.LShiftKey:
                     // A shift event with E0 set gets the WM_INPUT marker and is dropped. Otherwise
-                    // the make code 0x36 picks the right shift (LShiftKey + 1) and anything else
+                    // the make code 0x36 picks the right shift and anything else
                     // the left shift.
                     if (isE0BitSet == true)
                     {
@@ -693,15 +693,15 @@ namespace MileVo
                     }
                     else
                     {
-                        correctedVkCode = (makeCode == 0x36 ? (int)Forms.Keys.LShiftKey + 1 :
+                        correctedVkCode = (makeCode == 0x36 ? (int)Forms.Keys.RShiftKey :
                             (int)Forms.Keys.LShiftKey);
                     }
                     isHotKey = true;
                     break;
-                // This case label is 0x71 | 0x80 = 0xF1, not F2 or F17 alone. E0 picks 91 and no
-                // E0 picks 92.
+                // This case label is 0x71 | 0x80 = 0xF1, not F2 or F17 alone. E0 picks LWin and no
+                // E0 picks RWin.
                 case Forms.Keys.F2 | Forms.Keys.F17:
-                    correctedVkCode = (isE0BitSet ? 91 : 92);
+                    correctedVkCode = (isE0BitSet ? (int)Forms.Keys.LWin : (int)Forms.Keys.RWin);
                     isHotKey = true;
                     break;
                 case Forms.Keys.LWin:
@@ -712,11 +712,11 @@ namespace MileVo
                     correctedVkCode = vkCode;
                     isHotKey = true;
                     break;
-                // With E0, this key is the keypad divide (111). Without E0 it keeps its own code.
+                // With E0, this key is the keypad divide. Without E0 it keeps its own code.
                 case Forms.Keys.OemQuestion:
                     if (isE0BitSet)
                     {
-                        correctedVkCode = 111;
+                        correctedVkCode = (int)Forms.Keys.Divide;
                     }
                     else
                     {
@@ -724,14 +724,14 @@ namespace MileVo
                     }
                     break;
                 // Navigation keys without E0 come from the numeric keypad. With NumLock on they
-                // map to the keypad codes 96 to 105 and 110; with it off they keep the navigation
-                // code. Keys with E0 set come from the separate navigation block and pass through
-                // unchanged.
+                // map to the keypad codes NumPad0 to NumPad9 and Decimal; with it off they keep the
+                // navigation code. Keys with E0 set come from the separate navigation block and pass
+                // through unchanged.
                 case Forms.Keys.Delete:
                     {
                         if (!isE0BitSet)
                         {
-                            correctedVkCode = numLockFlag == 1 ? 110 : 46;
+                            correctedVkCode = numLockFlag == 1 ? (int)Forms.Keys.Decimal : (int)Forms.Keys.Delete;
                         }
                     }
                     break;
@@ -739,7 +739,7 @@ namespace MileVo
                     {
                         if (!isE0BitSet)
                         {
-                            correctedVkCode = numLockFlag == 1 ? 96 : 45;
+                            correctedVkCode = numLockFlag == 1 ? (int)Forms.Keys.NumPad0 : (int)Forms.Keys.Insert;
                         }
                     }
                     break;
@@ -747,7 +747,7 @@ namespace MileVo
                     {
                         if (!isE0BitSet)
                         {
-                            correctedVkCode = numLockFlag == 1 ? 97 : 35;
+                            correctedVkCode = numLockFlag == 1 ? (int)Forms.Keys.NumPad1 : (int)Forms.Keys.End;
                         }
                     }
                     break;
@@ -755,7 +755,7 @@ namespace MileVo
                     {
                         if (!isE0BitSet)
                         {
-                            correctedVkCode = numLockFlag == 1 ? 98 : 40;
+                            correctedVkCode = numLockFlag == 1 ? (int)Forms.Keys.NumPad2 : (int)Forms.Keys.Down;
                         }
                     }
                     break;
@@ -763,7 +763,7 @@ namespace MileVo
                     {
                         if (!isE0BitSet)
                         {
-                            correctedVkCode = numLockFlag == 1 ? 99 : 34;
+                            correctedVkCode = numLockFlag == 1 ? (int)Forms.Keys.NumPad3 : (int)Forms.Keys.Next;
                         }
                     }
                     break;
@@ -771,7 +771,7 @@ namespace MileVo
                     {
                         if (!isE0BitSet)
                         {
-                            correctedVkCode = numLockFlag == 1 ? 100 : 37;
+                            correctedVkCode = numLockFlag == 1 ? (int)Forms.Keys.NumPad4 : (int)Forms.Keys.Left;
                         }
                     }
                     break;
@@ -780,7 +780,7 @@ namespace MileVo
                     {
                         if (!isE0BitSet)
                         {
-                            correctedVkCode = numLockFlag == 1 ? 101 : 0;
+                            correctedVkCode = numLockFlag == 1 ? (int)Forms.Keys.NumPad5 : 0;
                         }
                     }
                     break;
@@ -788,7 +788,7 @@ namespace MileVo
                     {
                         if (!isE0BitSet)
                         {
-                            correctedVkCode = numLockFlag == 1 ? 102 : 39;
+                            correctedVkCode = numLockFlag == 1 ? (int)Forms.Keys.NumPad6 : (int)Forms.Keys.Right;
                         }
                     }
                     break;
@@ -796,7 +796,7 @@ namespace MileVo
                     {
                         if (!isE0BitSet)
                         {
-                            correctedVkCode = numLockFlag == 1 ? 103 : 36;
+                            correctedVkCode = numLockFlag == 1 ? (int)Forms.Keys.NumPad7 : (int)Forms.Keys.Home;
                         }
                     }
                     break;
@@ -804,7 +804,7 @@ namespace MileVo
                     {
                         if (!isE0BitSet)
                         {
-                            correctedVkCode = numLockFlag == 1 ? 104 : 38;
+                            correctedVkCode = numLockFlag == 1 ? (int)Forms.Keys.NumPad8 : (int)Forms.Keys.Up;
                         }
                     }
                     break;
@@ -812,16 +812,16 @@ namespace MileVo
                     {
                         if (!isE0BitSet)
                         {
-                            correctedVkCode = numLockFlag == 1 ? 105 : 33;
+                            correctedVkCode = numLockFlag == 1 ? (int)Forms.Keys.NumPad9 : (int)Forms.Keys.Prior;
                         }
                     }
                     break;
-                // With E0 this key becomes 44, without it 106.
+                // With E0 this key becomes Snapshot, without it Multiply.
                 case Forms.Keys.Multiply:
                     {
                         correctedVkCode = isE0BitSet
-                            ? 44
-                            : 106;
+                            ? (int)Forms.Keys.Snapshot
+                            : (int)Forms.Keys.Multiply;
                     }
                     break;
                 // isHotKey is set only for modifier and Win keys. Every other key is reported as
@@ -1285,7 +1285,7 @@ namespace MileVo
                 case FUNCTION_MENU.Disable:
                     {
                         newParam.param = new byte[5];
-                        newParam.FunctionId = 0;
+                        newParam.FunctionId = (int)FUNCTION_ID.Off;
                     }
                     break;
                 // key board
@@ -1590,7 +1590,7 @@ namespace MileVo
                     {
                         // A left-click label is enabled only when more than one button in the
                         // profile is mapped to left click.
-                        if (btnParam.param[0] == 1)
+                        if (btnParam.param[0] == (byte)BUTTON_ID.leftButton)
                         {
                             labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Mouse_Left);
                             labelParam.IsEnabled = (leftBtnCount > 1);
@@ -1598,11 +1598,11 @@ namespace MileVo
                         else
                         {
                             labelParam.IsEnabled = true;
-                            if (btnParam.param[0] == 2)
+                            if (btnParam.param[0] == (byte)BUTTON_ID.rightButton)
                             {
                                 labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Mouse_Right);
                             }
-                            else if (btnParam.param[0] == 3)
+                            else if (btnParam.param[0] == (byte)BUTTON_ID.middleButton)
                             {
                                 labelParam.Content = Global.currentLang.GetString(LANG_INDEX.Mouse_Middle); 
                             }
@@ -1812,9 +1812,9 @@ namespace MileVo
             List<ProfileButtonParam> paramList = Global.obscProfiles[Global.SelectedProfileId].buttonsParam;
             foreach (ProfileButtonParam btnParam in paramList)
             {
-                // Counts buttons whose function id is 1 and whose param[0] is 1, the left-click
+                // Counts buttons mapped to MouseButton with param[0] leftButton, the left-click
                 // pair. SetLeftButton uses the same test.
-                if (btnParam.FunctionId == 1 && btnParam.param[0] == 1)
+                if (btnParam.FunctionId == (byte)FUNCTION_ID.MouseButton && btnParam.param[0] == (byte)BUTTON_ID.leftButton)
                 {
                     ++count;
                 }
@@ -1834,7 +1834,7 @@ namespace MileVo
                 }
                 // Buttons are matched to labels by position. The loop stops when the product has
                 // fewer labels than the profile has buttons.
-                if (btnParam.FunctionId == 1 && btnParam.param[0] == 1)
+                if (btnParam.FunctionId == (byte)FUNCTION_ID.MouseButton && btnParam.param[0] == (byte)BUTTON_ID.leftButton)
                 {
                     if (leftBtnCount > 1)
                     {

@@ -88,8 +88,7 @@ namespace MileVo
             // none of the series leaves every button unchecked.
             string currentDv = Global.ini.GetValue("System", "AssignProduct", pps[0].Name);
 
-            // The bound must equal the number of entries in pps.
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < pps.Count; i++)
             {
                 RadioButton radio = new RadioButton();
                 radio.Style = (Style)FindResource("ProductRadioButton");
