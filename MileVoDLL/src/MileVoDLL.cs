@@ -236,10 +236,10 @@ namespace MileVo
             foreach (var name in assembly.GetManifestResourceNames())
             {
                 // Get resource stream
-                Stream what = assembly.GetManifestResourceStream(name);
-                if(what != null)
+                Stream stream = assembly.GetManifestResourceStream(name);
+                if(stream != null)
                 {
-                    streams.Add(what);
+                    streams.Add(stream);
                 }
             }
         }
